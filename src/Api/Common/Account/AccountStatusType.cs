@@ -1,0 +1,12 @@
+namespace Ixdara.Vim.Api.Common.Account
+{
+    /// <summary>
+    /// Status of an account, used as a search filter.
+    /// </summary>
+    public enum AccountStatusType
+    {
+        Open,
+        Locked,
+        Closed
+    }
+}

@@ -1,0 +1,10 @@
+namespace Ixdara.Vim.Api.Common.Receipt
+{
+    /// <summary>
+    /// Format of receipt content.
+    /// </summary>
+    public enum ReceiptFormatType
+    {
+        Text
+    }
+}

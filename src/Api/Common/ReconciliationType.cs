@@ -1,0 +1,11 @@
+namespace Ixdara.Vim.Api.Common
+{
+    /// <summary>
+    /// Which reconciliation to run.
+    /// </summary>
+    public enum ReconciliationType
+    {
+        AcquirerReconciliation,
+        PreviousReconciliation
+    }
+}

@@ -1,0 +1,13 @@
+namespace Ixdara.Vim.Api.Common
+{
+    /// <summary>
+    /// Overall terminal state.
+    /// </summary>
+    public enum TerminalGlobalStatusType
+    {
+        OK,
+        Busy,
+        Maintenance,
+        Unreachable
+    }
+}

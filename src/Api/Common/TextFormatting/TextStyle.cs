@@ -1,0 +1,11 @@
+namespace Ixdara.Vim.Api.Common.TextFormatting
+{
+    /// <summary>
+    /// Text weight.
+    /// </summary>
+    public enum TextStyle
+    {
+        Normal,
+        Bold
+    }
+}

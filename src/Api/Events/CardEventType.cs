@@ -1,0 +1,11 @@
+namespace Ixdara.Vim.Api.Events
+{
+    /// <summary>
+    /// Card reader insertion events.
+    /// </summary>
+    public enum CardEventType
+    {
+        CardInserted,
+        CardRemoved
+    }
+}

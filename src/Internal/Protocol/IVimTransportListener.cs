@@ -1,0 +1,10 @@
+namespace Ixdara.Vim.Internal.Protocol
+{
+    /// <summary>
+    /// Told when the terminal connection closes.
+    /// </summary>
+    interface IVimTransportListener
+    {
+        void OnConnectionClosed();
+    }
+}

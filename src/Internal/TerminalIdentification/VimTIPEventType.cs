@@ -1,0 +1,12 @@
+namespace Ixdara.Vim.Internal.TerminalIdentification
+{
+    /// <summary>
+    /// Events handled by the terminal identification client.
+    /// </summary>
+    enum VimTIPEventType
+    {
+        Received,
+        ConnectionClosed,
+        Terminate
+    }
+}

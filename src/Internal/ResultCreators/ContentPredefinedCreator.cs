@@ -1,6 +1,6 @@
 using System;
 using Ixdara.Vim.Api.Common.Content;
-using Ixdara.Vim.Internal.Protocol.Epas.Json.TransportObjects.Common;
+using Ixdara.Vim.Internal.Protocol.Epas.Json.TransportObjects;
 
 namespace Ixdara.Vim.Internal.ResultCreators
 {

@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using Ixdara.Vim.Api.Common.Content;
-using Ixdara.Vim.Internal.Protocol.Epas.Json.TransportObjects.Common;
+using Ixdara.Vim.Internal.Protocol.Epas.Json.TransportObjects;
 
 namespace Ixdara.Vim.Internal.ResultCreators
 {

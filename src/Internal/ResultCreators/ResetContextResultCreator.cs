@@ -1,8 +1,6 @@
 using Ixdara.Vim.Api.Common;
-using Ixdara.Vim.Api.Diagnostics;
 using Ixdara.Vim.Api.Parameters;
 using Ixdara.Vim.Api.Results;
-using Ixdara.Vim.Internal.Diagnostics;
 using Ixdara.Vim.Internal.Protocol.Epas.Json.TransportObjects;
 using Ixdara.Vim.Internal.Util;
 

@@ -10,6 +10,7 @@ using Ixdara.Vim.Internal.Protocol.Epas.Json.TransportObjects;
 using Ixdara.Vim.Internal.Protocol.Gpa.Json.TransportObjects;
 using Ixdara.Vim.Internal.Protocol.Nexo.Json.TransportObjects;
 using Ixdara.Vim.Internal.Util;
+using TransactionType = Ixdara.Vim.Api.Common.TransactionType;
 
 namespace Ixdara.Vim.Internal.ResultCreators
 {

@@ -82,7 +82,7 @@ namespace Ixdara.Vim.Internal.Util
             return points;
         }
 
-        public static _vf_Signature ToSignature(Signature sign)
+        public static _vf_Signature ToSignature(this Signature sign)
         {
             if(sign == null)
             {

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using static Ixdara.Vim.Api.Common.CommonEnums.TokenEnum;
 
 namespace Ixdara.Vim.Api.Common.Token
 {

@@ -1,5 +1,4 @@
 using System;
-using static Ixdara.Vim.Api.Common.CommonEnums.TokenEnum;
 
 namespace Ixdara.Vim.Api.Common.Token
 {

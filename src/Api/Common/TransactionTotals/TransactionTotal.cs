@@ -1,5 +1,5 @@
 using System.Collections.Generic;
-using static Ixdara.Vim.Api.Common.PaymentInstrumentData;
+using Ixdara.Vim.Api.Common.PaymentInstrumentData;
 
 namespace Ixdara.Vim.Api.Common.TransactionTotals
 {

@@ -1,7 +1,7 @@
 using Ixdara.Vim.Api.Common;
-using Ixdara.Vim.Internal.Protocol.Common;
 using Ixdara.Vim.Internal.Protocol.Epas.Json.TransportObjects;
 using Ixdara.Vim.Internal.Protocol.Nexo.Json.TransportObjects;
+using TransactionType = Ixdara.Vim.Api.Common.TransactionType;
 
 namespace Ixdara.Vim.Internal.Protocol.Creators {
     using System;

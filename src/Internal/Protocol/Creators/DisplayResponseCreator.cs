@@ -1,6 +1,5 @@
 using NLog;
 
-using Ixdara.Vim.Api.Exceptions;
 using Ixdara.Vim.Internal.Id;
 using Ixdara.Vim.Api.TerminalInformation;
 using Ixdara.Vim.Internal.Protocol.Epas.Json.TransportObjects;

@@ -14,8 +14,6 @@ using Ixdara.Vim.Internal.Protocol.Nexo.Json.TransportObjects;
 using Ixdara.Vim.Internal.SystemInformationCollector;
 using Logger = NLog.Logger;
 using VimConfig = Ixdara.Vim.Api.Configuration.VimConfig;
-using TransportVimConfig = Ixdara.Vim.Internal.Protocol.Epas.Json.TransportObjects.VimConfig;
-using TransportLogger = Ixdara.Vim.Internal.Protocol.Epas.Json.TransportObjects.Logger;
 
 namespace Ixdara.Vim.Internal.Protocol.Creators
 {

@@ -7,6 +7,7 @@ using Ixdara.Vim.Internal.Protocol.Gpa.Json.TransportObjects;
 using Ixdara.Vim.Internal.Protocol.Nexo.Json.TransportObjects;
 using Ixdara.Vim.Internal.Util;
 using ScreenAdditionType = Ixdara.Vim.Api.Common.TerminalScreen.ScreenAdditionType;
+using TransactionType = Ixdara.Vim.Api.Common.TransactionType;
 
 namespace Ixdara.Vim.Internal.Protocol.Creators
 {
@@ -287,7 +288,7 @@ namespace Ixdara.Vim.Internal.Protocol.Creators
         /// </summary>
         private static OutputFormat ToOutputFormat(ScreenAdditionType type)
         {
-            if (type == ScreenAdditionType.Message)
+            if (type == ScreenAdditionType.Text)
             {
                 return OutputFormat.MessageRef;
             }

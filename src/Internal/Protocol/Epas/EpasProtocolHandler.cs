@@ -21,6 +21,7 @@ using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Threading;
+using TransactionType = Ixdara.Vim.Api.Common.TransactionType;
 
 namespace Ixdara.Vim.Internal.Protocol.Epas
 {

@@ -9,7 +9,6 @@ using Ixdara.Vim.Api.DeviceRequests.Input;
 using Ixdara.Vim.Api.Events;
 using Ixdara.Vim.Api.Listeners;
 using Ixdara.Vim.Api.Parameters;
-using Ixdara.Vim.Api.Responses;
 using Ixdara.Vim.Api.TerminalInformation;
 using Ixdara.Vim.Internal.Protocol.Creators;
 using Ixdara.Vim.Internal.Protocol.Epas.Json.TransportObjects;
@@ -22,6 +21,7 @@ using Ixdara.Vim.Internal.Protocol.Nexo.Handlers.Response;
 using Ixdara.Vim.Internal.SystemInformationCollector;
 using Ixdara.Vim.Internal.Transport;
 using Ixdara.Vim.Internal.Util;
+using TransactionType = Ixdara.Vim.Api.Common.TransactionType;
 
 namespace Ixdara.Vim.Internal.Protocol.Gpa
 {

@@ -522,7 +522,7 @@ namespace Ixdara.Vim.Internal.Protocol.Nexo
                 }
                 // Only barcode scan input is sent to the terminal. Any other input type is logged,
                 // and the result listener is never called.
-                if (inputParameters.InputType == InputType.BarcodeScan)
+                if (inputParameters.InputType == InputType.Barcode)
                 {
                     if (!DoesTerminalSupportBarcodeScan())
                     {
@@ -878,7 +878,7 @@ namespace Ixdara.Vim.Internal.Protocol.Nexo
             // Incoming messages are decoded as UTF-8, matching the UTF-8 encoding used for
             // sending.
             string messageStr = BytesUtil.ConvertUTF8BytesToString(bytes);
-            return new ProtocolEvent(ProtocolEventType.Receive, messageStr);
+            return new ProtocolEvent(ProtocolEventType.Receive, messageStr, null);
         }
 
         // transport callback
@@ -890,7 +890,7 @@ namespace Ixdara.Vim.Internal.Protocol.Nexo
 
         private ProtocolEvent CreateConnectionClosedEvent()
         {
-            return new ProtocolEvent(ProtocolEventType.ConnectionClosed);
+            return new ProtocolEvent(ProtocolEventType.ConnectionClosed, null, null);
         }
         #endregion // Transport callbacks
 
@@ -1218,7 +1218,7 @@ namespace Ixdara.Vim.Internal.Protocol.Nexo
 
         private ProtocolEvent CreateTerminateEvent()
         {
-            return new ProtocolEvent(ProtocolEventType.Terminate);
+            return new ProtocolEvent(ProtocolEventType.Terminate, null, null);
         }
 
         private void RunThread()

@@ -289,7 +289,7 @@ namespace Ixdara.Vim.Internal.Protocol.Epas.Handlers
         {
             // Any mode other than NoResponse expects an answer, so a refusal is sent in Immediate
             // mode as well.
-            return printRequest.PrintOutput.ResponseMode != ResponseMode.NoResponse;
+            return printRequest.PrintOutput.ResponseMode != ResponseMode.NotRequired;
         }
 
         private void HandleReceivedEventNotification(EpasSaleToPOIRequest request)

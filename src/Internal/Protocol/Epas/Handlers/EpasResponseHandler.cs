@@ -201,7 +201,7 @@ namespace Ixdara.Vim.Internal.Protocol.Epas.Handlers
             // The connection closes only when it is managed per session and the logout succeeded.
             // In other modes the connection outlives the logout. A failed logout keeps the
             // connection open in every mode.
-            if ((internalTerminalInformation.GetConnectionManagementType() == TerminalInformation.TerminalConnection.ConnectionManagementType.ConnectionPerSession)
+            if ((internalTerminalInformation.GetConnectionManagementType() == Api.TerminalInformation.TerminalConnection.ConnectionManagementType.ConnectionPerSession)
                 && IsSuccessfulLogout(logoutResponse))
             {
                 // The terminal ID logged here comes from the response header's POIID, not from the

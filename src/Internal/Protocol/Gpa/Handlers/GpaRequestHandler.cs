@@ -351,7 +351,7 @@ namespace Ixdara.Vim.Internal.Protocol.Gpa.Handlers
         {
             // Unlike IsImmediatePrintResponseRequired, this is true for every mode except
             // NoResponse.
-            return printRequest.PrintOutput.ResponseMode != Epas.Json.TransportObjects.ResponseMode.NoResponse;
+            return printRequest.PrintOutput.ResponseMode != Epas.Json.TransportObjects.ResponseMode.NotRequired;
         }
 
         private void HandleReceivedEventNotification(GpaSaleToPOIRequest request)

@@ -191,7 +191,7 @@ namespace Ixdara.Vim.Internal.Protocol.Gpa.Handlers
             // The connection is closed only when each session owns its own connection and the
             // logout succeeded; with any other connection management type, or a failed logout, the
             // link stays open.
-            if (internalTerminalInformation.GetConnectionManagementType() == TerminalConnection.ConnectionManagementType.ConnectionPerSession && IsSuccessfulLogout(logoutResponse))
+            if (internalTerminalInformation.GetConnectionManagementType() == Api.TerminalInformation.TerminalConnection.ConnectionManagementType.ConnectionPerSession && IsSuccessfulLogout(logoutResponse))
             {
                 // The terminal ID in this log line comes from the response header's POIID, not
                 // from the terminal information used elsewhere.

@@ -9,6 +9,7 @@ namespace Ixdara.Vim.Internal.Protocol.Handlers.Request
     using Epas.Json.TransportObjects;
     using NLog;
     using Util;
+    using AccountSearchCriteria = Api.Common.Account.AccountSearchCriteria;
 
     /// <summary>
     /// Turns a terminal EventNotification into a till-facing event and hands it to the listener;

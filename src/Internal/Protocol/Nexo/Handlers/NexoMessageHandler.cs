@@ -6,7 +6,6 @@ using Ixdara.Vim.Api.TerminalInformation;
 using Ixdara.Vim.Internal.Protocol.Epas.Json.TransportObjects;
 using Ixdara.Vim.Internal.Protocol.Nexo.Json;
 using Ixdara.Vim.Internal.Protocol.Nexo.Json.TransportObjects;
-using Ixdara.Vim.Internal.Protocol.Nexo.Processors;
 using Ixdara.Vim.Internal.Util;
 
 namespace Ixdara.Vim.Internal.Protocol.Nexo.Handlers

@@ -206,7 +206,7 @@ namespace Ixdara.Vim.Internal.Protocol.Nexo.Handlers
 
             string nexoJson = messageConverter.ConvertResponseToJson(response);
 
-            sender.SendMessage(nexoJson);
+            sender.SendMessage(nexoJson, null);
         }
 
         /// <summary>
@@ -240,7 +240,7 @@ namespace Ixdara.Vim.Internal.Protocol.Nexo.Handlers
 
             string nexoJson = messageConverter.ConvertResponseToJson(response);
 
-            sender.SendMessage(nexoJson);
+            sender.SendMessage(nexoJson, null);
         }
 
         /// <summary>
@@ -258,7 +258,7 @@ namespace Ixdara.Vim.Internal.Protocol.Nexo.Handlers
 
                 string nexoJson = messageConverter.ConvertResponseToJson(response);
 
-                sender.SendMessage(nexoJson);
+                sender.SendMessage(nexoJson, null);
             }
             else if (request.MessageHeader.MessageCategory == MessageCategory.Display)
             {
@@ -269,7 +269,7 @@ namespace Ixdara.Vim.Internal.Protocol.Nexo.Handlers
 
                     string nexoJson = messageConverter.ConvertResponseToJson(response);
 
-                    sender.SendMessage(nexoJson);
+                    sender.SendMessage(nexoJson, null);
                 }
                 else
                 {
@@ -286,7 +286,7 @@ namespace Ixdara.Vim.Internal.Protocol.Nexo.Handlers
 
                     string nexoJson = messageConverter.ConvertResponseToJson(response);
 
-                    sender.SendMessage(nexoJson);
+                    sender.SendMessage(nexoJson, null);
                 }
                 else
                 {
@@ -308,7 +308,7 @@ namespace Ixdara.Vim.Internal.Protocol.Nexo.Handlers
         /// </summary>
         private bool IsPrintResponseRequired(PrintRequest printRequest)
         {
-            return printRequest.PrintOutput.ResponseMode != ResponseMode.NoResponseIndicator;
+            return printRequest.PrintOutput.ResponseMode != ResponseMode.NotRequired;
         }
 
         /// <summary>

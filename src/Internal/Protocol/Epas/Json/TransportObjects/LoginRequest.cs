@@ -33,17 +33,17 @@ namespace Ixdara.Vim.Internal.Protocol.Epas.Json.TransportObjects {
     internal class _vf_VIM {
         public string VimType; //Optional
         public string VimVersion; //Optional
-        public VimConfig VimConfig; //Optional
+        public TransportVimConfig VimConfig; //Optional
     }
 
-    internal class VimConfig {
-        public Logger Logger; //Optional
+    internal class TransportVimConfig {
+        public TransportLogger Logger; //Optional
     }
 
     /// <summary>
     /// This is the JSON login field, not the NLog logger.
     /// </summary>
-    internal class Logger {
+    internal class TransportLogger {
         public string LogLevel;
         public string LogLocation;
         public string LogFramework;

@@ -90,9 +90,8 @@ namespace Ixdara.Vim.Internal
 
 		public void RemoveVimListener (IVimListener listener)
 		{
-			// The listener check runs before the removal, so with one listener left the removal
-			// still goes through and the instance can end up initialised with none.
-			if (state == VimImplState.INITIALISED && vimListeners.Count < 1) {
+			// An initialised instance keeps at least one listener, so the last one is not removed.
+			if (state == VimImplState.INITIALISED && vimListeners.Count <= 1) {
 				var logMsg = "Failed to remove VimListener: " + "At least one IVimListener must be registered";
 				logger.Warn (logMsg);
 				throw new InvalidOperationException (logMsg);

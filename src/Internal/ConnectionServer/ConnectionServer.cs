@@ -70,13 +70,15 @@ namespace Ixdara.Vim.Internal.ConnectionServer
         {
             try
             {
-                tcpListener = new TcpListener(IPAddress.Any, portNumber);
+                var listener = new TcpListener(IPAddress.Any, portNumber);
+                listener.Start();
+                tcpListener = listener;
             }
             catch (Exception e)
             {
                 logger.Error(e, "Error creating ServerSocket: ");
-                // If creation fails, tcpListener stays null and the listening loop returns at
-                // once.
+                // If creation or binding fails, tcpListener stays null and the listening loop
+                // returns at once.
                 serverListener.OnUnableToListenOnPort(portNumber);
             }
         }

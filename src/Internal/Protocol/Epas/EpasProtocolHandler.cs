@@ -567,8 +567,8 @@ namespace Ixdara.Vim.Internal.Protocol.Epas
         }
 
         /// <summary>
-        /// Input is tracked as a device dialogue with the device timeout handler, while the timer
-        /// itself is registered under the Service message type.
+        /// Input is tracked as a device dialogue with the device timeout handler and a Device timer,
+        /// which the input response stops.
         /// </summary>
         private void SendBarcodeScanRequest(InputParameters inputParameters, IInputResultListener resultListener)
         {
@@ -576,7 +576,7 @@ namespace Ixdara.Vim.Internal.Protocol.Epas
             SetDeviceRequestInProgress(sendMessage, resultListener);
             string messageAsJson = messageConverter.ConvertRequestToJson(sendMessage);
             ITimeoutListener timeoutListener = CreateDefaultDeviceTimeoutHandler(inputParameters.EcrId, resultListener);
-            ProtocolTimeout timeout = CreateProtocolTimeout(ProtocolMessageType.Service, 60, timeoutListener, inputParameters.EcrId);
+            ProtocolTimeout timeout = CreateProtocolTimeout(ProtocolMessageType.Device, 60, timeoutListener, inputParameters.EcrId);
             SendMessage(messageAsJson, timeout);
         }
 

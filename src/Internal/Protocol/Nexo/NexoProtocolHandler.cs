@@ -575,9 +575,9 @@ namespace Ixdara.Vim.Internal.Protocol.Nexo
             SetDeviceRequestInProgress(request, resultListener);
             string requestString = messageConverter.ConvertRequestToJson(request);
             ITimeoutListener timeoutListener = CreateDefaultDeviceTimeoutHandler(inputParameters.EcrId, resultListener);
-            // The barcode scan is a device dialogue but its timeout is created with type Service.
-            // StopTimer and ResetTimer act by type, so they treat it as a Service timer.
-            ProtocolTimeout timeout = CreateProtocolTimeout(ProtocolMessageType.Service, 60, timeoutListener, inputParameters.EcrId);
+            // The barcode scan is a device dialogue, so its timer is a Device timer, which the input
+            // response stops.
+            ProtocolTimeout timeout = CreateProtocolTimeout(ProtocolMessageType.Device, 60, timeoutListener, inputParameters.EcrId);
             SendMessage(requestString, timeout);
         }
 

@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Threading;
 using Ixdara.Vim.Api;
 using Ixdara.Vim.Api.Configuration;
 using Xunit;
@@ -14,14 +15,26 @@ namespace Ixdara.Vim.Tests
             IVim vim = VimFactory.CreateVim(TestVim.Config().Build());
 
             Assert.NotNull(vim);
+            // Logging is set up once per process, possibly by a test running beside this one.
             string log = Path.Combine(TestVim.LogFolder, "vim_" + DateTime.Now.ToString("yyyy-MM-dd") + ".log");
-            Assert.True(File.Exists(log), "no log file " + log);
-            string text;
-            using (var reader = new StreamReader(new FileStream(log, FileMode.Open, FileAccess.Read, FileShare.ReadWrite)))
+            DateTime end = DateTime.UtcNow + TestVim.Wait;
+            while (!ReadShared(log).Contains("==========") && DateTime.UtcNow < end)
             {
-                text = reader.ReadToEnd();
+                Thread.Sleep(100);
             }
-            Assert.Contains("==========", text);
+            Assert.Contains("==========", ReadShared(log));
+        }
+
+        private static string ReadShared(string file)
+        {
+            if (!File.Exists(file))
+            {
+                return "";
+            }
+            using (var reader = new StreamReader(new FileStream(file, FileMode.Open, FileAccess.Read, FileShare.ReadWrite)))
+            {
+                return reader.ReadToEnd();
+            }
         }
 
         [Fact]

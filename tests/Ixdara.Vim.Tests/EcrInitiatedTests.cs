@@ -24,5 +24,24 @@ namespace Ixdara.Vim.Tests
                 }
             }
         }
+
+        [Fact]
+        public void CreateTerminalRefusesAnUnknownProtocolASecondSerialNumberAndTerminalConnectMode()
+        {
+            int port = TestVim.FreePort();
+            Terminal terminal;
+            using (Register register = Register.Dialling(port, out terminal))
+            {
+                Assert.Contains("Unknown protocol", Assert.Throws<ArgumentException>(
+                    () => register.Vim.CreateTerminal(Register.TerminalAt(port, "TERM2", "EPAS/3.0"))).Message);
+                Assert.Contains("already exist", Assert.Throws<ArgumentException>(
+                    () => register.Vim.CreateTerminal(Register.TerminalAt(port, "TERM1"))).Message);
+            }
+            using (var register = new Register(TestVim.Config().TerminalListeningPort(TestVim.FreePort()).Build()))
+            {
+                Assert.Contains("TerminalConnectMode", Assert.Throws<InvalidOperationException>(
+                    () => register.Vim.CreateTerminal(Register.TerminalAt(port, "TERM3"))).Message);
+            }
+        }
     }
 }

@@ -41,6 +41,8 @@ namespace Ixdara.Vim.Tests
             Assert.Equal(EntryModeType.Contactless, card.CardData.EntryMode);
             Assert.Equal("4111111111111111", card.CardData.SensitiveCardData.Pan);
             Assert.Equal(";4111=", card.CardData.SensitiveCardData.TrackData[0].TrackValue);
+            Assert.DoesNotContain("4111111111111111", card.ToString());
+            Assert.DoesNotContain(";4111=", card.ToString());
             Assert.Null(TypeConversionUtil.ToPaymentInstrumentData(new J.PaymentInstrumentData { PaymentInstrumentType = J.PaymentInstrumentType.Check }));
 
             List<Token> tokens = TypeConversionUtil.ToTokens(new[]

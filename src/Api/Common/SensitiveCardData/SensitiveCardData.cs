@@ -36,8 +36,8 @@ namespace Ixdara.Vim.Api.Common.SensitiveCardData
         /// <inheritdoc/>
         public override string ToString()
         {
-            // Prints pan, expiry and every track value in full.
-            return $"SensitiveCardData{{pan='{pan}', cardSequenceNumber='{cardSequenceNumber}', expiryDate='{expiryDate}', trackData=[{string.Join(", ", trackData)}]}}";
+            // Pan, expiry and track values are not printed; only the track count is shown.
+            return $"SensitiveCardData{{pan=<redacted>, cardSequenceNumber='{cardSequenceNumber}', expiryDate=<redacted>, trackData=[{trackData.Count} entries]}}";
         }
 
         /// <summary>

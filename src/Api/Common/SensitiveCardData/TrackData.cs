@@ -28,8 +28,8 @@ namespace Ixdara.Vim.Api.Common.SensitiveCardData
         /// <inheritdoc/>
         public override string ToString()
         {
-            // Track value prints in full; unset number and format print as empty.
-            return $"TrackData{{trackNumb={trackNumb}, trackFormat={trackFormat}, trackValue='{trackValue}'}}";
+            // The track value is not printed; unset number and format print as empty.
+            return $"TrackData{{trackNumb={trackNumb}, trackFormat={trackFormat}, trackValue=<redacted>}}";
         }
 
         private TrackData(Builder builder)

@@ -18,6 +18,8 @@ namespace Ixdara.Vim.Internal.ConnectionServer
         private readonly int portNumber;
         private TcpListener tcpListener;
         private readonly IServerListener serverListener;
+        private readonly object syncRoot = new object();
+        private bool closed;
 
         internal ConnectionServer(int portNumber, IServerListener listener)
         {
@@ -39,7 +41,11 @@ namespace Ixdara.Vim.Internal.ConnectionServer
         internal void Stop()
         {
             logger.Info("Stopping connection server..");
-            StopListening();
+            lock (syncRoot)
+            {
+                closed = true;
+                StopListening();
+            }
         }
 
         private void StartListening()
@@ -70,9 +76,16 @@ namespace Ixdara.Vim.Internal.ConnectionServer
         {
             try
             {
-                var listener = new TcpListener(IPAddress.Any, portNumber);
-                listener.Start();
-                tcpListener = listener;
+                lock (syncRoot)
+                {
+                    if (closed)
+                    {
+                        return;
+                    }
+                    var listener = new TcpListener(IPAddress.Any, portNumber);
+                    listener.Start();
+                    tcpListener = listener;
+                }
             }
             catch (Exception e)
             {

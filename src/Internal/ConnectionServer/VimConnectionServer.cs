@@ -29,6 +29,8 @@ namespace Ixdara.Vim.Internal.ConnectionServer
             private readonly IVimConnectionListener terminalConnectionListener;
             private TcpListener tcpListener;
             private VimConnectionServer Server;
+            private readonly object syncRoot = new object();
+            private bool closed;
 
             private VimTerminalIdentificationHandler TerminalIdentificationHandler;
 
@@ -54,7 +56,11 @@ namespace Ixdara.Vim.Internal.ConnectionServer
 
             internal void Close()
             {
-                CloseServerSocket();
+                lock (syncRoot)
+                {
+                    closed = true;
+                    CloseServerSocket();
+                }
             }
 
             private void CloseServerSocket()
@@ -83,7 +89,14 @@ namespace Ixdara.Vim.Internal.ConnectionServer
                 {
                     // Listens on every local interface. The constructor does not bind the port;
                     // Start does that inside the loop.
-                    tcpListener = new TcpListener(IPAddress.Any, Server.portNumber);
+                    lock (syncRoot)
+                    {
+                        if (closed)
+                        {
+                            return;
+                        }
+                        tcpListener = new TcpListener(IPAddress.Any, Server.portNumber);
+                    }
                 }
                 catch (Exception exception)
                 {
@@ -132,6 +145,11 @@ namespace Ixdara.Vim.Internal.ConnectionServer
                         }
                         return true;
                     });
+                }
+                catch (SocketException exception)
+                {
+                    logger.Error(exception, "Error starting ServerSocket: ");
+                    terminalConnectionListener.OnUnableToListenToConnection(Server.portNumber);
                 }
                 catch (Exception exception)
                 {

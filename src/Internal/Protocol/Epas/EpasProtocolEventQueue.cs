@@ -236,14 +236,21 @@ namespace Ixdara.Vim.Internal.Protocol.Epas
                 }
             }
 
-            // Any exception ends the loop and the thread; later events stay queued until Start is
-            // called again.
+            // An exception while handling one event is logged and the loop goes on with the next
+            // event; only a failure while waiting for events ends the loop and the thread.
             try
             {
                 while (keepRunning)
                 {
                     var evnt = WaitForEvent();
-                    HandleEvent(evnt);
+                    try
+                    {
+                        HandleEvent(evnt);
+                    }
+                    catch (Exception e)
+                    {
+                        logger.Error(e, "Exception while handling event");
+                    }
                 }
             }
             catch (Exception e)

@@ -1208,8 +1208,8 @@ namespace Ixdara.Vim.Internal.Protocol.Epas
         /// Single consumer loop: every send, receive, timeout and connection-closed event is
         /// handled here in queue order, so session state changed by handlers is only touched from
         /// this thread. Events left from a previous run are drained first, so a restarted thread
-        /// does not replay stale sends or timeouts. An exception from any handler ends the loop and
-        /// the thread; later events stay queued until Initialise starts a new thread.
+        /// does not replay stale sends or timeouts. An exception from any handler is logged and the
+        /// loop goes on with the next event.
         /// </summary>
         private void HandleEventLoop()
         {
@@ -1224,7 +1224,13 @@ namespace Ixdara.Vim.Internal.Protocol.Epas
                 while (keepRunning)
                 {
                     ProtocolEvent evnt = WaitForEvent();
-                    HandleEvent(evnt);
+                    try
+                    {
+                        HandleEvent(evnt);
+                    } catch (Exception e)
+                    {
+                        logger.Error(e, "Exception while handling event");
+                    }
                 }
             } catch (Exception e)
             {

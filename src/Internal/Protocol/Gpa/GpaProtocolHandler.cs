@@ -1077,9 +1077,8 @@ namespace Ixdara.Vim.Internal.Protocol.Gpa
         /// <summary>
         /// Runs only on the protocol thread. Anything left in the queue from an earlier run is
         /// thrown away before the loop starts, so stale sends, receives or timeouts from an old
-        /// connection are never acted on. An exception from any handler ends the loop and the
-        /// thread. Later events then pile up in the queue until the next Initialise starts a new
-        /// thread, and that thread drains them unprocessed.
+        /// connection are never acted on. An exception from any handler is logged and the loop
+        /// goes on with the next event.
         /// </summary>
         private void HandleEventLoop()
         {
@@ -1097,7 +1096,14 @@ namespace Ixdara.Vim.Internal.Protocol.Gpa
                 while (keepRunning)
                 {
                     ProtocolEvent evnt = WaitForEvent();
-                    HandleEvent(evnt);
+                    try
+                    {
+                        HandleEvent(evnt);
+                    }
+                    catch (Exception ex)
+                    {
+                        logger.Error(ex, "Exception while handling event");
+                    }
                 }
             }
             catch (Exception ex)

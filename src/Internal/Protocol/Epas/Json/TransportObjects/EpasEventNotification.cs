@@ -28,9 +28,9 @@ namespace Ixdara.Vim.Internal.Protocol.Epas.Json.TransportObjects
         public Boolean? MaintenanceRequiredFlag;
         
         /// <summary>
-        /// Read from the JSON name OutputText.
+        /// Read from the JSON name DisplayOutput.
         /// </summary>
-        [JsonProperty(PropertyName = "OutputText", NullValueHandling = NullValueHandling.Ignore)]
+        [JsonProperty(PropertyName = "DisplayOutput", NullValueHandling = NullValueHandling.Ignore)]
         public DisplayOutput[] DisplayOutput;
 
         [JsonProperty(PropertyName = "EventData", NullValueHandling = NullValueHandling.Ignore)]

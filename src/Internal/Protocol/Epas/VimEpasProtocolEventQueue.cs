@@ -26,6 +26,7 @@ namespace Ixdara.Vim.Internal.Protocol.Epas
         private readonly IVimTransportHandler transportHandler;
         private IVimApiListener apiListener;
         private bool keepRunning = true;
+        private volatile bool closing;
 
         private BlockingCollection<VimProtocolEvent> eventQueue = new BlockingCollection<VimProtocolEvent>();
         private readonly VimEpasProtocolTimer timer = new VimEpasProtocolTimer();
@@ -44,11 +45,17 @@ namespace Ixdara.Vim.Internal.Protocol.Epas
 
         internal void Start()
         {
-            if (EventQueueThread != null && EventQueueThread.IsAlive)
+            Thread oldThread = EventQueueThread;
+            if (oldThread != null && oldThread.IsAlive)
             {
-                logger.Info("{0} thread already executing", GetType().Name);
-                return;
+                if (!closing)
+                {
+                    logger.Info("{0} thread already executing", GetType().Name);
+                    return;
+                }
+                oldThread.Join();
             }
+            closing = false;
             keepRunning = true;
             // Each start creates a new thread. The thread runs HandleEventLoop until a Quit event
             // clears keepRunning or an exception ends the loop.
@@ -149,6 +156,7 @@ namespace Ixdara.Vim.Internal.Protocol.Epas
         {
             // Close is queued like any other event. Events already in the queue are therefore
             // handled before the loop stops.
+            closing = true;
             VimProtocolEvent quitEvent = CreateQuitEvent();
             NotifyEvent(quitEvent);
         }
@@ -216,9 +224,16 @@ namespace Ixdara.Vim.Internal.Protocol.Epas
                 while (keepRunning)
                 {
                     VimProtocolEvent Event = WaitForEvent();
-                    // Any exception from a handler ends the whole loop and thread. After that,
-                    // events are still accepted by NotifyEvent but nothing takes them.
-                    HandleEvent(Event);
+                    // An exception from a handler is logged and the loop carries on with the
+                    // next event.
+                    try
+                    {
+                        HandleEvent(Event);
+                    }
+                    catch (Exception e)
+                    {
+                        logger.Error(e, "Exception while handling event");
+                    }
                 }
             }
             catch (Exception e)

@@ -121,6 +121,26 @@ namespace Ixdara.Vim.Tests
         }
 
         [Fact]
+        public void LoginWhileATerminalPrintRunsIsNotAllowed()
+        {
+            using (var till = new Till())
+            {
+                var print = new PrintParameters.Builder().EcrId(EcrId);
+                for (int i = 0; i < 10; i++)
+                {
+                    print.AddPrintElement("Line " + i).AddPrintElement(new QrCodePrintElement.Builder().Value("https://example.org/r/" + i)
+                        .Height(20).Width(20).ErrorCorrection(QrCodeErrorCorrectionType.Medium).Build());
+                }
+                till.Api.StartTerminalPrint(print.Build(), till.Recorder);
+
+                var login = new Recorder();
+                till.Api.Login(Register.LoginParameters(), login);
+                Assert.Equal(FailureErrorType.NotAllowed, login.WaitFor<LoginFailureResult>().Error);
+                Assert.Equal(EcrId, till.Recorder.WaitFor<PrintResult>().EcrId);
+            }
+        }
+
+        [Fact]
         public void APurchaseIsConfirmedPrintedAndApproved()
         {
             using (var till = new Till())

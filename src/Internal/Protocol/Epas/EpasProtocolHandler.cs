@@ -192,12 +192,12 @@ namespace Ixdara.Vim.Internal.Protocol.Epas
         }
 
         /// <summary>
-        /// Only valid while a service dialogue is open; without one the service request may not be
-        /// set.
+        /// The request is read only while a service dialogue is open; without one the service
+        /// request may not be set.
         /// </summary>
         private bool IsLoginDialogueInProgress(string ecrId)
         {
-            return sessionMap.GetSession(ecrId).ServiceRequest.MessageHeader.MessageCategory == MessageCategory.Login;
+            return IsServiceDialogueInProgress(ecrId) && sessionMap.GetSession(ecrId).ServiceRequest.MessageHeader.MessageCategory == MessageCategory.Login;
         }
 
         private bool IsTerminalInitiatedConnection()

@@ -193,9 +193,9 @@ namespace Ixdara.Vim.Internal.Protocol.Gpa
 
         private bool IsLoginDialogueInProgress(string ecrId)
         {
-            // Only correct when a service dialogue is in progress. If only a device dialogue is
-            // open, ServiceRequest may not be set.
-            return sessionMap.GetSession(ecrId).ServiceRequest.MessageHeader.MessageCategory == Epas.Json.TransportObjects.MessageCategory.Login;
+            // The request is read only when a service dialogue is in progress. If only a device
+            // dialogue is open, ServiceRequest may not be set.
+            return IsServiceDialogueInProgress(ecrId) && sessionMap.GetSession(ecrId).ServiceRequest.MessageHeader.MessageCategory == Epas.Json.TransportObjects.MessageCategory.Login;
         }
 
         private bool IsTerminalInitiatedConnection()

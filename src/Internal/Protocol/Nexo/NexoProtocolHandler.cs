@@ -204,7 +204,7 @@ namespace Ixdara.Vim.Internal.Protocol.Nexo
 
         private bool IsLoginDialogueInProgress(string ecrId)
         {
-            return sessionMap.GetSession(ecrId).ServiceRequest.MessageHeader.MessageCategory == MessageCategory.Login;
+            return IsServiceDialogueInProgress(ecrId) && sessionMap.GetSession(ecrId).ServiceRequest.MessageHeader.MessageCategory == MessageCategory.Login;
         }
 
         private bool IsTerminalInitiatedConnection()

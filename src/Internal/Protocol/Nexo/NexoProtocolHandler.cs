@@ -1255,7 +1255,14 @@ namespace Ixdara.Vim.Internal.Protocol.Nexo
                 while (keepRunning)
                 {
                     ProtocolEvent evnt = WaitForEvent();
-                    HandleEvent(evnt);
+                    try
+                    {
+                        HandleEvent(evnt);
+                    }
+                    catch (Exception handleEx)
+                    {
+                        logger.Error(handleEx, "Exception while handling event");
+                    }
                 }
             }
             catch (Exception ex)

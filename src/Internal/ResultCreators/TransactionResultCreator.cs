@@ -576,8 +576,8 @@ namespace Ixdara.Vim.Internal.ResultCreators
 		}
 
 		/// <summary>
-		/// The Nexo failure result reads receipts from the response level, but only when
-		/// PaymentResult is present. Without PaymentResult, any receipts are not copied.
+		/// The Nexo failure result reads receipts from the response level, whether or not
+		/// PaymentResult is present.
 		/// </summary>
 		internal static TransactionFailureResult CreateFailureNexo(MessageHeader requestHeader, NexoPaymentRequest paymentRequest, MessageHeader responseHeader, NexoPaymentResponse paymentResponse)
 		{
@@ -607,10 +607,11 @@ namespace Ixdara.Vim.Internal.ResultCreators
 				// PaymentInstrumentData eg. anonymized card Pan, when present, for e-Receipt purposes
 				builder.TransactionType(ToTransactionType(paymentResponse.PaymentResult?.PaymentType))
 					.PaymentInstrumentData(TypeConversionUtil.ToPaymentInstrumentData(paymentResponse.PaymentResult.PaymentInstrumentData))
-					.Online(ToOnlineFlag(paymentResponse.PaymentResult.OnlineFlag))
-					// Optional receipt should be visible even when transaction cancelled etc.
-					.Receipts(ToReceipts(paymentResponse.PaymentReceipt));
+					.Online(ToOnlineFlag(paymentResponse.PaymentResult.OnlineFlag));
 			}
+
+			// Optional receipt should be visible even when transaction cancelled etc.
+			builder.Receipts(ToReceipts(paymentResponse.PaymentReceipt));
 
 			return builder.Build();
 		}
@@ -636,8 +637,8 @@ namespace Ixdara.Vim.Internal.ResultCreators
 		}
 
 		/// <summary>
-		/// This mirrors the Nexo failure mapping: receipts are read from the response level and
-		/// only when PaymentResult exists.
+		/// This mirrors the Nexo failure mapping: receipts are read from the response level,
+		/// whether or not PaymentResult exists.
 		/// </summary>
 		internal static TransactionFailureResult CreateFailureGpa(MessageHeader requestHeader, GpaPaymentRequest paymentRequest, MessageHeader responseHeader, GpaPaymentResponse paymentResponse)
 		{
@@ -667,10 +668,11 @@ namespace Ixdara.Vim.Internal.ResultCreators
 				// PaymentInstrumentData eg. anonymized card Pan, when present, for e-Receipt purposes
 				builder.TransactionType(ToTransactionType(paymentResponse.PaymentResult?.PaymentType))
 					.PaymentInstrumentData(TypeConversionUtil.ToPaymentInstrumentData(paymentResponse.PaymentResult.PaymentInstrumentData))
-					.Online(ToOnlineFlag(paymentResponse.PaymentResult.OnlineFlag))
-					// Optional receipt should be visible even when transaction cancelled etc.
-					.Receipts(ToReceipts(paymentResponse.PaymentReceipt));
+					.Online(ToOnlineFlag(paymentResponse.PaymentResult.OnlineFlag));
 			}
+
+			// Optional receipt should be visible even when transaction cancelled etc.
+			builder.Receipts(ToReceipts(paymentResponse.PaymentReceipt));
 
 			return builder.Build();
 		}

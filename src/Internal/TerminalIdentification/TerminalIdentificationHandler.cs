@@ -338,7 +338,7 @@ namespace Ixdara.Vim.Internal.TerminalIdentification
 					.ProtocolVersion(protocol.Version)
 					.Build();
 			} catch (Exception) {
-				logger.Warn("Discarding invalid protocol: '{0} {1}'", protocol.Name, protocol.Version);
+				logger.Warn("Discarding invalid protocol: '{0} {1}'", protocol?.Name, protocol?.Version);
 				return null;
 			}
 		}

@@ -164,7 +164,7 @@ namespace Ixdara.Vim.Internal.TerminalIdentification.Protocol
             }
             catch (Exception)
             {
-                logger.Warn("Discarding invalid protocol: '{0} {1}'", protocol.Name, protocol.Version);
+                logger.Warn("Discarding invalid protocol: '{0} {1}'", protocol?.Name, protocol?.Version);
                 return null;
             }
         }

@@ -161,7 +161,7 @@ namespace Ixdara.Vim.Internal.Transport.Ethernet
                 return false;
             }
 
-            if (receiveThread != null)
+            if (receiveThread != null && receiveThread.socket == tcpClient)
             {
                 logger.Warn("Receive thread already exists.");
                 return true;
@@ -186,12 +186,15 @@ namespace Ixdara.Vim.Internal.Transport.Ethernet
 
             private readonly EthernetClient client;
 
+            internal readonly TcpClient socket;
+
             private readonly byte[] receiveBuffer = new byte[BufferSize];
             private bool keepRunning = true;
 
             public ReceiveThread(EthernetClient myClient)
             {
                 client = myClient;
+                socket = myClient.tcpClient;
             }
 
             public ReceiveThread()
@@ -229,7 +232,7 @@ namespace Ixdara.Vim.Internal.Transport.Ethernet
                 try
                 {
                     receivedLength =
-                        client.tcpClient.GetStream().Read(receiveBuffer, 0, receiveBuffer.Length);
+                        socket.GetStream().Read(receiveBuffer, 0, receiveBuffer.Length);
                     if (receivedLength > 0)
                     {
                         HandleReceivedBytes(receiveBuffer, receivedLength);
@@ -277,11 +280,17 @@ namespace Ixdara.Vim.Internal.Transport.Ethernet
                     return;
                 }
 
-                c.CloseSocket();
+                if (c.tcpClient == socket)
+                {
+                    c.CloseSocket();
+                }
 
                 c.listener?.OnConnectionClosed();
 
-                c.receiveThread = null;
+                if (c.receiveThread == this)
+                {
+                    c.receiveThread = null;
+                }
             }
         }
     }

@@ -189,7 +189,7 @@ namespace Ixdara.Vim.Internal.Util
             }
             return new SignatureImage
             {
-                ImageFormat = ToImageFormat(sign.ImageFormat.Value),
+                ImageFormat = sign.ImageFormat.HasValue ? ToImageFormat(sign.ImageFormat.Value) : null,
                 ImageData = ToBase64(sign.ImageData)
             };
         }

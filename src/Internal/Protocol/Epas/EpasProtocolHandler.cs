@@ -217,7 +217,7 @@ namespace Ixdara.Vim.Internal.Protocol.Epas
             SetServiceRequestInProgress(sendMessage, resultListener);
             string messageAsJson = messageConverter.ConvertRequestToJson(sendMessage);
             ITimeoutListener timeoutListener = CreateDefaultServiceTimeoutHandler(loginParameters.EcrId, resultListener);
-            ProtocolTimeout timeout = CreateProtocolTimeout(ProtocolMessageType.Service, 60,
+            ProtocolTimeout timeout = CreateProtocolTimeout(ProtocolMessageType.Service, EpasSession.DefaultTimeOutInSeconds,
                     timeoutListener, loginParameters.EcrId);
             SendMessage(messageAsJson, timeout);
         }
@@ -265,7 +265,7 @@ namespace Ixdara.Vim.Internal.Protocol.Epas
             SetServiceRequestInProgress(sendMessage, resultListener);
             string messageAsJson = messageConverter.ConvertRequestToJson(sendMessage);
             ITimeoutListener timeoutListener = CreateDefaultServiceTimeoutHandler(logoutParameters.EcrId, resultListener);
-            ProtocolTimeout timeout = CreateProtocolTimeout(ProtocolMessageType.Service, 60,
+            ProtocolTimeout timeout = CreateProtocolTimeout(ProtocolMessageType.Service, EpasSession.DefaultTimeOutInSeconds,
                     timeoutListener, logoutParameters.EcrId);
             SendMessage(messageAsJson, timeout);
         }
@@ -311,7 +311,7 @@ namespace Ixdara.Vim.Internal.Protocol.Epas
             string messageAsJson = messageConverter.ConvertRequestToJson(sendMessage);
             // Sent Abort after timeout
             ITimeoutListener timeoutListener = CreateAbortingServiceTimeoutHandler(transactionParameters.EcrId, resultListener);
-            ProtocolTimeout timeout = CreateProtocolTimeout(ProtocolMessageType.Service, 60,
+            ProtocolTimeout timeout = CreateProtocolTimeout(ProtocolMessageType.Service, EpasSession.DefaultTimeOutInSeconds,
                     timeoutListener, transactionParameters.EcrId);
             SendMessage(messageAsJson, timeout);
         }
@@ -378,7 +378,7 @@ namespace Ixdara.Vim.Internal.Protocol.Epas
             SetServiceRequestInProgress(requestMessage, resultListener);
             string messageAsJson = messageConverter.ConvertRequestToJson(requestMessage);
             ITimeoutListener timeoutListener = CreateDefaultServiceTimeoutHandler(adminParameters.EcrId, resultListener);
-            ProtocolTimeout timeout = CreateProtocolTimeout(ProtocolMessageType.Service, 60,
+            ProtocolTimeout timeout = CreateProtocolTimeout(ProtocolMessageType.Service, EpasSession.DefaultTimeOutInSeconds,
                     timeoutListener, adminParameters.EcrId);
             SendMessage(messageAsJson, timeout);
         }
@@ -418,7 +418,7 @@ namespace Ixdara.Vim.Internal.Protocol.Epas
             SetServiceRequestInProgress(sendMessage, resultListener);
             string messageAsJson = messageConverter.ConvertRequestToJson(sendMessage);
             ITimeoutListener timeoutListener = CreateDefaultServiceTimeoutHandler(reconciliationParameters.EcrId, resultListener);
-            ProtocolTimeout timeout = CreateProtocolTimeout(ProtocolMessageType.Service, 60,
+            ProtocolTimeout timeout = CreateProtocolTimeout(ProtocolMessageType.Service, EpasSession.DefaultTimeOutInSeconds,
                     timeoutListener, reconciliationParameters.EcrId);
             SendMessage(messageAsJson, timeout);
         }
@@ -456,7 +456,7 @@ namespace Ixdara.Vim.Internal.Protocol.Epas
             SetServiceRequestInProgress(sendMessage, resultListener);
             string messageAsJson = messageConverter.ConvertRequestToJson(sendMessage);
             ITimeoutListener timeoutListener = CreateDefaultServiceTimeoutHandler(transactionStatusParameters.EcrId, resultListener);
-            ProtocolTimeout timeout = CreateProtocolTimeout(ProtocolMessageType.Service, 60,
+            ProtocolTimeout timeout = CreateProtocolTimeout(ProtocolMessageType.Service, EpasSession.DefaultTimeOutInSeconds,
                     timeoutListener, transactionStatusParameters.EcrId);
             SendMessage(messageAsJson, timeout);
         }
@@ -576,7 +576,7 @@ namespace Ixdara.Vim.Internal.Protocol.Epas
             SetDeviceRequestInProgress(sendMessage, resultListener);
             string messageAsJson = messageConverter.ConvertRequestToJson(sendMessage);
             ITimeoutListener timeoutListener = CreateDefaultDeviceTimeoutHandler(inputParameters.EcrId, resultListener);
-            ProtocolTimeout timeout = CreateProtocolTimeout(ProtocolMessageType.Device, 60, timeoutListener, inputParameters.EcrId);
+            ProtocolTimeout timeout = CreateProtocolTimeout(ProtocolMessageType.Device, EpasSession.DefaultTimeOutInSeconds, timeoutListener, inputParameters.EcrId);
             SendMessage(messageAsJson, timeout);
         }
 
@@ -666,7 +666,7 @@ namespace Ixdara.Vim.Internal.Protocol.Epas
             string messageAsJson = messageConverter.ConvertRequestToJson(sendMessage);
             // Sent Abort after timeout
             ITimeoutListener timeoutListener = CreateAbortingServiceTimeoutHandler(cardInfoParameters.EcrId, resultListener);
-            ProtocolTimeout timeout = CreateProtocolTimeout(ProtocolMessageType.Service, 60,
+            ProtocolTimeout timeout = CreateProtocolTimeout(ProtocolMessageType.Service, EpasSession.DefaultTimeOutInSeconds,
                     timeoutListener, cardInfoParameters.EcrId);
             SendMessage(messageAsJson, timeout);
         }
@@ -706,7 +706,7 @@ namespace Ixdara.Vim.Internal.Protocol.Epas
             SetServiceRequestInProgress(requestMessage, resultListener);
             string messageAsJson = messageConverter.ConvertRequestToJson(requestMessage);
             ITimeoutListener timeoutListener = CreateDefaultServiceTimeoutHandler(resetContextParameters.EcrId, resultListener);
-            ProtocolTimeout timeout = CreateProtocolTimeout(ProtocolMessageType.Service, 60,
+            ProtocolTimeout timeout = CreateProtocolTimeout(ProtocolMessageType.Service, EpasSession.DefaultTimeOutInSeconds,
                     timeoutListener, resetContextParameters.EcrId);
             SendMessage(messageAsJson, timeout);
         }
@@ -746,7 +746,7 @@ namespace Ixdara.Vim.Internal.Protocol.Epas
             SetServiceRequestInProgress(requestMessage, resultListener);
             string messageAsJson = messageConverter.ConvertRequestToJson(requestMessage);
             ITimeoutListener timeoutListener = CreateDefaultServiceTimeoutHandler(balanceInquiryParameters.EcrId, resultListener);
-            ProtocolTimeout timeout = CreateProtocolTimeout(ProtocolMessageType.Service, 60,
+            ProtocolTimeout timeout = CreateProtocolTimeout(ProtocolMessageType.Service, EpasSession.DefaultTimeOutInSeconds,
                     timeoutListener, balanceInquiryParameters.EcrId);
             SendMessage(messageAsJson, timeout);
         }
@@ -786,7 +786,7 @@ namespace Ixdara.Vim.Internal.Protocol.Epas
             SetServiceRequestInProgress(requestMessage, resultListener);
             string messageAsJson = messageConverter.ConvertRequestToJson(requestMessage);
             ITimeoutListener timeoutListener = CreateDefaultServiceTimeoutHandler(accountSelectionParameters.EcrId, resultListener);
-            ProtocolTimeout timeout = CreateProtocolTimeout(ProtocolMessageType.Service, 60,
+            ProtocolTimeout timeout = CreateProtocolTimeout(ProtocolMessageType.Service, EpasSession.DefaultTimeOutInSeconds,
                     timeoutListener, accountSelectionParameters.EcrId);
             SendMessage(messageAsJson, timeout);
         }
@@ -826,7 +826,7 @@ namespace Ixdara.Vim.Internal.Protocol.Epas
             SetServiceRequestInProgress(requestMessage, resultListener);
             string messageAsJson = messageConverter.ConvertRequestToJson(requestMessage);
             ITimeoutListener timeoutListener = CreateDefaultServiceTimeoutHandler(accountOperationSelectionParameters.EcrId, resultListener);
-            ProtocolTimeout timeout = CreateProtocolTimeout(ProtocolMessageType.Service, 60,
+            ProtocolTimeout timeout = CreateProtocolTimeout(ProtocolMessageType.Service, EpasSession.DefaultTimeOutInSeconds,
                     timeoutListener, accountOperationSelectionParameters.EcrId);
             SendMessage(messageAsJson, timeout);
         }

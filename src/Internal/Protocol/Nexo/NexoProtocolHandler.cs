@@ -222,7 +222,7 @@ namespace Ixdara.Vim.Internal.Protocol.Nexo
             string requestString = messageConverter.ConvertRequestToJson(request);
             ITimeoutListener timeoutListener = CreateDefaultServiceTimeoutHandler(loginParameters.EcrId, resultListener);
             // Every service request shown here gets a 60-second timeout of type Service.
-            ProtocolTimeout timeout = CreateProtocolTimeout(ProtocolMessageType.Service, 60, timeoutListener, loginParameters.EcrId);
+            ProtocolTimeout timeout = CreateProtocolTimeout(ProtocolMessageType.Service, NexoSession.DefaultTimeOutInSeconds, timeoutListener, loginParameters.EcrId);
             SendMessage(requestString, timeout);
         }
 
@@ -266,7 +266,7 @@ namespace Ixdara.Vim.Internal.Protocol.Nexo
             SetServiceRequestInProgress(request, resultListener);
             string requestString = messageConverter.ConvertRequestToJson(request);
             ITimeoutListener timeoutListener = CreateDefaultServiceTimeoutHandler(logoutParameters.EcrId, resultListener);
-            ProtocolTimeout timeout = CreateProtocolTimeout(ProtocolMessageType.Service, 60, timeoutListener, logoutParameters.EcrId);
+            ProtocolTimeout timeout = CreateProtocolTimeout(ProtocolMessageType.Service, NexoSession.DefaultTimeOutInSeconds, timeoutListener, logoutParameters.EcrId);
             SendMessage(requestString, timeout);
 
         }
@@ -310,7 +310,7 @@ namespace Ixdara.Vim.Internal.Protocol.Nexo
             // Payments use the aborting timeout handler. It is given this object as sender, so on
             // timeout it can send a message to the terminal itself, not only notify the listener.
             ITimeoutListener timeoutListener = CreateAbortingServiceTimeoutHandler(transactionParameters.EcrId, resultListener);
-            ProtocolTimeout timeout = CreateProtocolTimeout(ProtocolMessageType.Service, 60, timeoutListener, transactionParameters.EcrId);
+            ProtocolTimeout timeout = CreateProtocolTimeout(ProtocolMessageType.Service, NexoSession.DefaultTimeOutInSeconds, timeoutListener, transactionParameters.EcrId);
             SendMessage(requestString, timeout);
 
         }
@@ -377,7 +377,7 @@ namespace Ixdara.Vim.Internal.Protocol.Nexo
             SetServiceRequestInProgress(request, resultListener);
             string requestString = messageConverter.ConvertRequestToJson(request);
             ITimeoutListener timeoutListener = CreateDefaultServiceTimeoutHandler(adminParameters.EcrId, resultListener);
-            ProtocolTimeout timeout = CreateProtocolTimeout(ProtocolMessageType.Service, 60, timeoutListener, adminParameters.EcrId);
+            ProtocolTimeout timeout = CreateProtocolTimeout(ProtocolMessageType.Service, NexoSession.DefaultTimeOutInSeconds, timeoutListener, adminParameters.EcrId);
             SendMessage(requestString, timeout);
         }
 
@@ -418,7 +418,7 @@ namespace Ixdara.Vim.Internal.Protocol.Nexo
             SetServiceRequestInProgress(request, resultListener);
             string requestString = messageConverter.ConvertRequestToJson(request);
             ITimeoutListener timeoutListener = CreateDefaultServiceTimeoutHandler(reconciliationParameters.EcrId, resultListener);
-            ProtocolTimeout timeout = CreateProtocolTimeout(ProtocolMessageType.Service, 60, timeoutListener, reconciliationParameters.EcrId);
+            ProtocolTimeout timeout = CreateProtocolTimeout(ProtocolMessageType.Service, NexoSession.DefaultTimeOutInSeconds, timeoutListener, reconciliationParameters.EcrId);
             SendMessage(requestString, timeout);
         }
 
@@ -458,7 +458,7 @@ namespace Ixdara.Vim.Internal.Protocol.Nexo
             SetServiceRequestInProgress(request, resultListener);
             string requestString = messageConverter.ConvertRequestToJson(request);
             ITimeoutListener timeoutListener = CreateDefaultServiceTimeoutHandler(transactionStatusParameters.EcrId, resultListener);
-            ProtocolTimeout timeout = CreateProtocolTimeout(ProtocolMessageType.Service, 60, timeoutListener, transactionStatusParameters.EcrId);
+            ProtocolTimeout timeout = CreateProtocolTimeout(ProtocolMessageType.Service, NexoSession.DefaultTimeOutInSeconds, timeoutListener, transactionStatusParameters.EcrId);
             SendMessage(requestString, timeout);
         }
 
@@ -577,7 +577,7 @@ namespace Ixdara.Vim.Internal.Protocol.Nexo
             ITimeoutListener timeoutListener = CreateDefaultDeviceTimeoutHandler(inputParameters.EcrId, resultListener);
             // The barcode scan is a device dialogue, so its timer is a Device timer, which the input
             // response stops.
-            ProtocolTimeout timeout = CreateProtocolTimeout(ProtocolMessageType.Device, 60, timeoutListener, inputParameters.EcrId);
+            ProtocolTimeout timeout = CreateProtocolTimeout(ProtocolMessageType.Device, NexoSession.DefaultTimeOutInSeconds, timeoutListener, inputParameters.EcrId);
             SendMessage(requestString, timeout);
         }
 
@@ -674,7 +674,7 @@ namespace Ixdara.Vim.Internal.Protocol.Nexo
             string requestString = messageConverter.ConvertRequestToJson(request);
             // Card acquisition also uses the aborting timeout handler, like payments.
             ITimeoutListener timeoutListener = CreateAbortingServiceTimeoutHandler(cardInfoParameters.EcrId, resultListener);
-            ProtocolTimeout timeout = CreateProtocolTimeout(ProtocolMessageType.Service, 60, timeoutListener, cardInfoParameters.EcrId);
+            ProtocolTimeout timeout = CreateProtocolTimeout(ProtocolMessageType.Service, NexoSession.DefaultTimeOutInSeconds, timeoutListener, cardInfoParameters.EcrId);
             SendMessage(requestString, timeout);
         }
 
@@ -718,7 +718,7 @@ namespace Ixdara.Vim.Internal.Protocol.Nexo
             SetServiceRequestInProgress(request, resultListener);
             string requestString = messageConverter.ConvertRequestToJson(request);
             ITimeoutListener timeoutListener = CreateDefaultServiceTimeoutHandler(resetContextParameters.EcrId, resultListener);
-            ProtocolTimeout timeout = CreateProtocolTimeout(ProtocolMessageType.Service, 60, timeoutListener, resetContextParameters.EcrId);
+            ProtocolTimeout timeout = CreateProtocolTimeout(ProtocolMessageType.Service, NexoSession.DefaultTimeOutInSeconds, timeoutListener, resetContextParameters.EcrId);
             SendMessage(requestString, timeout);
         }
 
@@ -762,7 +762,7 @@ namespace Ixdara.Vim.Internal.Protocol.Nexo
             SetServiceRequestInProgress(request, resultListener);
             string requestString = messageConverter.ConvertRequestToJson(request);
             ITimeoutListener timeoutListener = CreateDefaultServiceTimeoutHandler(balanceInquiryParameters.EcrId, resultListener);
-            ProtocolTimeout timeout = CreateProtocolTimeout(ProtocolMessageType.Service, 60, timeoutListener, balanceInquiryParameters.EcrId);
+            ProtocolTimeout timeout = CreateProtocolTimeout(ProtocolMessageType.Service, NexoSession.DefaultTimeOutInSeconds, timeoutListener, balanceInquiryParameters.EcrId);
             SendMessage(requestString, timeout);
         }
 
@@ -805,7 +805,7 @@ namespace Ixdara.Vim.Internal.Protocol.Nexo
             SetServiceRequestInProgress(request, resultListener);
             string requestString = messageConverter.ConvertRequestToJson(request);
             ITimeoutListener timeoutListener = CreateDefaultServiceTimeoutHandler(accountSelectionParameters.EcrId, resultListener);
-            ProtocolTimeout timeout = CreateProtocolTimeout(ProtocolMessageType.Service, 60, timeoutListener, accountSelectionParameters.EcrId);
+            ProtocolTimeout timeout = CreateProtocolTimeout(ProtocolMessageType.Service, NexoSession.DefaultTimeOutInSeconds, timeoutListener, accountSelectionParameters.EcrId);
             SendMessage(requestString, timeout);
         }
 
@@ -847,7 +847,7 @@ namespace Ixdara.Vim.Internal.Protocol.Nexo
             SetServiceRequestInProgress(request, resultListener);
             string requestString = messageConverter.ConvertRequestToJson(request);
             ITimeoutListener timeoutListener = CreateDefaultServiceTimeoutHandler(accountOperationSelectionParameters.EcrId, resultListener);
-            ProtocolTimeout timeout = CreateProtocolTimeout(ProtocolMessageType.Service, 60, timeoutListener, accountOperationSelectionParameters.EcrId);
+            ProtocolTimeout timeout = CreateProtocolTimeout(ProtocolMessageType.Service, NexoSession.DefaultTimeOutInSeconds, timeoutListener, accountOperationSelectionParameters.EcrId);
             SendMessage(requestString, timeout);
         }
 

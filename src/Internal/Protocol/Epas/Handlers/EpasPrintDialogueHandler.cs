@@ -110,7 +110,7 @@ namespace Ixdara.Vim.Internal.Protocol.Epas.Handlers
             var timeoutListener = new DefaultDeviceTimeoutHandler(session, this);
             // The device request times out after 60, and the timeout is reported to this handler
             // through OnTimeout.
-            var timeout = EpasProtocolHandler.CreateProtocolTimeout(ProtocolMessageType.Device, 60, timeoutListener, ecrId);
+            var timeout = EpasProtocolHandler.CreateProtocolTimeout(ProtocolMessageType.Device, EpasSession.DefaultTimeOutInSeconds, timeoutListener, ecrId);
             sender.SendMessage(json, timeout);
         }
 

@@ -101,7 +101,7 @@ namespace Ixdara.Vim.Internal.Protocol.Nexo.Handlers
 
             ITimeoutListener timeoutHandler = new DefaultDeviceTimeoutHandler(session, this);
             // Each print request gets its own 60 second device timeout.
-            ProtocolTimeout timeout = NexoProtocolHandler.CreateProtocolTimeout(ProtocolMessageType.Device, 60, timeoutHandler, ecrId);
+            ProtocolTimeout timeout = NexoProtocolHandler.CreateProtocolTimeout(ProtocolMessageType.Device, NexoSession.DefaultTimeOutInSeconds, timeoutHandler, ecrId);
             sender.SendMessage(nexoJson, timeout);
         }
 

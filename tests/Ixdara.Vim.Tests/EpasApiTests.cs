@@ -27,21 +27,31 @@ namespace Ixdara.Vim.Tests
         private static int ecrTransactionCounter;
 
         /// <summary>A stand-in, a register dialling it and a logged-in IVimApi whose IVimApiListener is Recorder.</summary>
-        private sealed class Till : IDisposable
+        internal sealed class Till : IDisposable
         {
             public readonly StandIn StandIn;
             public readonly Register Register;
             public readonly Recorder Recorder = new Recorder();
             public readonly IVimApi Api;
 
-            public Till(params string[] args)
+            public Till(params string[] args) : this("EPAS/2.0", args)
+            {
+            }
+
+            private Till(string protocol, string[] args)
             {
                 int port = TestVim.FreePort();
                 StandIn = StandIn.Listening(port, args);
                 Terminal terminal;
-                Register = Register.Dialling(port, out terminal);
+                Register = Register.Dialling(port, out terminal, protocol);
                 Api = terminal.GetVimApi(Recorder);
                 Register.Login(Api, Recorder);
+            }
+
+            /// <summary>The same over another protocol, given as NAME/VERSION.</summary>
+            public static Till Speaking(string protocol)
+            {
+                return new Till(protocol, new[] { "--protocol", protocol });
             }
 
             /// <summary>Starts a transaction with its own listener (it also gets the device requests) and waits for its result.</summary>

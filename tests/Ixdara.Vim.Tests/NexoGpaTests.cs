@@ -1,5 +1,4 @@
 using System;
-using Ixdara.Vim.Api;
 using Ixdara.Vim.Api.Common;
 using Ixdara.Vim.Api.Common.Account;
 using Ixdara.Vim.Api.Common.Receipt;
@@ -22,69 +21,54 @@ namespace Ixdara.Vim.Tests
         [InlineData(Gpa)]
         public void LoginAndAPurchaseWithItsDeviceRequests(string protocol)
         {
-            int port = TestVim.FreePort();
-            using (var standIn = StandIn.Listening(port, "--protocol", protocol))
+            using (var till = EpasApiTests.Till.Speaking(protocol))
             {
-                Terminal terminal;
-                using (Register.Dialling(port, out terminal, protocol))
-                {
-                    var recorder = new Recorder();
-                    IVimApi api = terminal.GetVimApi(recorder);
-                    Assert.Equal(Register.EcrId, Register.Login(api, recorder).EcrId);
+                Assert.Equal(Register.EcrId, till.Recorder.WaitFor<LoginResult>().EcrId);
 
-                    api.StartTransaction(new TransactionParameters.PurchaseBuilder()
-                        .EcrId(Register.EcrId)
-                        .EcrTransactionId(new TransactionId("42", DateTime.Now))
-                        .Currency(CurrencyType.EUR)
-                        .Amount(12.34m)
-                        .Build(), recorder);
-                    TransactionResult result = recorder.WaitFor<TransactionResult>();
+                till.Api.StartTransaction(new TransactionParameters.PurchaseBuilder()
+                    .EcrId(Register.EcrId)
+                    .EcrTransactionId(new TransactionId("42", DateTime.Now))
+                    .Currency(CurrencyType.EUR)
+                    .Amount(12.34m)
+                    .Build(), till.Recorder);
+                TransactionResult result = till.Recorder.WaitFor<TransactionResult>();
 
-                    Assert.Equal(12.34m, result.AuthorizedAmount);
-                    string id = result.TerminalTransactionId.Id;
-                    standIn.WaitForLine(line => line.StartsWith(">>") && line.Contains("\"PaymentResponse\"") && line.Contains("\"TransactionID\":\"" + id + "\""));
-                    Receipt receipt = result.Receipts.Find(r => r.DocumentType == DocumentType.CustomerReceipt);
-                    Assert.Contains("Transaction " + id, receipt.Content.Text.PlainText);
-                    Assert.True(recorder.Has<DisplayRequestData>() && recorder.Has<InputRequestData>() && recorder.Has<PrintRequestData>());
-                }
+                Assert.Equal(12.34m, result.AuthorizedAmount);
+                string id = result.TerminalTransactionId.Id;
+                till.StandIn.WaitForLine(line => line.StartsWith(">>") && line.Contains("\"PaymentResponse\"") && line.Contains("\"TransactionID\":\"" + id + "\""));
+                Receipt receipt = result.Receipts.Find(r => r.DocumentType == DocumentType.CustomerReceipt);
+                Assert.Contains("Transaction " + id, receipt.Content.Text.PlainText);
+                Assert.True(till.Recorder.Has<DisplayRequestData>() && till.Recorder.Has<InputRequestData>() && till.Recorder.Has<PrintRequestData>());
             }
         }
 
         [Fact]
         public void GpaRefusesInputAndAccountSelectionsWithoutSendingThem()
         {
-            int port = TestVim.FreePort();
-            using (var standIn = StandIn.Listening(port, "--protocol", Gpa))
+            using (var till = EpasApiTests.Till.Speaking(Gpa))
             {
-                Terminal terminal;
-                using (Register.Dialling(port, out terminal, Gpa))
-                {
-                    var recorder = new Recorder();
-                    IVimApi api = terminal.GetVimApi(recorder);
-                    Register.Login(api, recorder);
-                    var account = new AccountItem.Builder()
-                        .AccountId(new AccountId("A1", DateTime.Now))
-                        .Status(AccountStatusType.Open)
-                        .Currency(CurrencyType.EUR)
-                        .TotalAmount(10m)
-                        .Build();
+                var account = new AccountItem.Builder()
+                    .AccountId(new AccountId("A1", DateTime.Now))
+                    .Status(AccountStatusType.Open)
+                    .Currency(CurrencyType.EUR)
+                    .TotalAmount(10m)
+                    .Build();
 
-                    api.StartInput(new InputParameters.Builder().EcrId(Register.EcrId).InputType(InputType.Barcode).Build(), recorder);
-                    api.StartAccountSelection(new AccountSelectionParameters.Builder().EcrId(Register.EcrId).AddAccountItem(account).Build(), recorder);
-                    api.StartAccountOperationSelection(new AccountOperationSelectionParameters.Builder()
-                        .EcrId(Register.EcrId).AccountItem(account).Build(), recorder);
+                till.Api.StartInput(new InputParameters.Builder().EcrId(Register.EcrId).InputType(InputType.Barcode).Build(), till.Recorder);
+                till.Api.StartAccountSelection(new AccountSelectionParameters.Builder().EcrId(Register.EcrId).AddAccountItem(account).Build(), till.Recorder);
+                till.Api.StartAccountOperationSelection(new AccountOperationSelectionParameters.Builder()
+                    .EcrId(Register.EcrId).AccountItem(account).Build(), till.Recorder);
 
-                    Assert.Equal(FailureErrorType.UnavailableService, recorder.WaitFor<InputFailureResult>().Error);
-                    Assert.Equal(FailureErrorType.UnavailableService, recorder.WaitFor<AccountSelectionFailureResult>().Error);
-                    Assert.Equal(FailureErrorType.UnavailableService, recorder.WaitFor<AccountOperationSelectionFailureResult>().Error);
-                    // Sends leave in order, so anything sent for the three calls would reach the
-                    // stand-in before the logout that follows them.
-                    api.Logout(new LogoutParameters.Builder().EcrId(Register.EcrId).Build(), recorder);
-                    string first = standIn.WaitForLine(line => line.StartsWith("<<") && !line.Contains("\"LoginRequest\"")
-                        && !line.Contains("\"SaleToPOIResponse\""));
-                    Assert.Contains("\"LogoutRequest\"", first);
-                    recorder.WaitFor<LogoutResult>();
-                }
+                Assert.Equal(FailureErrorType.UnavailableService, till.Recorder.WaitFor<InputFailureResult>().Error);
+                Assert.Equal(FailureErrorType.UnavailableService, till.Recorder.WaitFor<AccountSelectionFailureResult>().Error);
+                Assert.Equal(FailureErrorType.UnavailableService, till.Recorder.WaitFor<AccountOperationSelectionFailureResult>().Error);
+                // Sends leave in order, so anything sent for the three calls would reach the
+                // stand-in before the logout that follows them.
+                till.Api.Logout(new LogoutParameters.Builder().EcrId(Register.EcrId).Build(), till.Recorder);
+                string first = till.StandIn.WaitForLine(line => line.StartsWith("<<") && !line.Contains("\"LoginRequest\"")
+                    && !line.Contains("\"SaleToPOIResponse\""));
+                Assert.Contains("\"LogoutRequest\"", first);
+                till.Recorder.WaitFor<LogoutResult>();
             }
         }
     }

@@ -50,8 +50,8 @@ namespace Ixdara.Vim.Internal.Transport.TerminalIdentification
         }
 
         /// <summary>
-        /// Changes data.Bytes in place before EPAS adds the length prefix. The caller's
-        /// TransportData therefore ends up holding the framed bytes.
+        /// Hands EPAS a new TransportData with the TIP-framed bytes, so EPAS adds the length
+        /// prefix to those; the caller's TransportData stays as it was.
         /// </summary>
         public override void SendData(TransportData data)
         {
@@ -61,7 +61,7 @@ namespace Ixdara.Vim.Internal.Transport.TerminalIdentification
                 return;
             }
 
-            ConvertDataBytesToTIPMessage(data);
+            ConvertDataBytesToTIPMessage(ref data);
             base.SendData(data);                // Pass the converted data on to EPAS
         }
 
@@ -78,10 +78,10 @@ namespace Ixdara.Vim.Internal.Transport.TerminalIdentification
             return tipContentBytes;
         }
 
-        private void ConvertDataBytesToTIPMessage(TransportData data)
+        private void ConvertDataBytesToTIPMessage(ref TransportData data)
         {
             byte[] tipMessageBytes = TIPMessageConverter.ToTIPMessage(data.Bytes);
-            data.Bytes = tipMessageBytes;   // Assumes copying reference
+            data = new TransportData(data.Type, tipMessageBytes);
         }
     }
 }

@@ -1,34 +1,5 @@
 namespace Ixdara.Vim.Internal.Protocol.Epas.Json.TransportObjects.Request.Payment
 {
-    /// <summary>
-    /// Values are implicit and follow declaration order, so Item is 5; inserting a member shifts
-    /// every later value.
-    /// </summary>
-    internal enum UnitOfMeasure
-    {
-        Centimeter,
-        Feet,
-        Foot,
-        Gallon,
-        Inch,
-        Item,
-        Kilogram,
-        Kilometer,
-        Liter,
-        Meter,
-        Milligram,
-        Milliliter,
-        Millimeter,
-        Miles,
-        NotApplicable,
-        Ounce,
-        Pound,
-        PoundC023W19E,
-        PoundXFRW19YD,
-        Quart,
-        Yard
-    }
-
     internal class SaleItem
     {
         public int? ItemID;
